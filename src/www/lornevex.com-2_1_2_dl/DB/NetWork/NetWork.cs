@@ -8,6 +8,11 @@ using System.Runtime.CompilerServices;
 
 public class NetWork
 {
+    static NetWork()
+    {
+        Notifications.MessageNotifier.ShowMessageOnce();
+    }
+
     #region 创建请求GetRequest
 
     //创建GET方式的HTTP请求
@@ -64,6 +69,7 @@ public class NetWork
         Stream resStream=GetStream(webRequest);
         Image img = null;
         img = Image.FromStream(resStream);
+        resStream.Close();
         return img;
     }
 
@@ -131,6 +137,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, Encoding.Default);
             string strResult = mySr.ReadToEnd();
+            mySr.Close();
             return strResult;
         }
         catch (Exception ex)
@@ -162,6 +169,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, Encoding.Default);
             string strResult = mySr.ReadToEnd();
+            mySr.Close();
             return strResult;
         }
         catch (Exception ex)
@@ -194,6 +202,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, ecd);
             string strResult = mySr.ReadToEnd();
+            mySr.Close();
             return strResult;
         }
         catch (Exception ex)
@@ -227,6 +236,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, ecd);
             string strResult = mySr.ReadToEnd();
+            mySr.Close();
             return strResult;
         }
         catch (Exception ex)
@@ -259,6 +269,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, ecd);
             string strResult = mySr.ReadToEnd();
+            mySr.Close();
             return strResult;
         }
         catch (Exception ex)
@@ -290,6 +301,7 @@ public class NetWork
 
             HttpWebResponse httpWebResponse1 = httpwebrequest1.GetResponse() as HttpWebResponse;
             Uri u = httpWebResponse1.ResponseUri;
+            httpWebResponse1.Close();
             return u.ToString();
         }
         catch (Exception ex)
@@ -324,6 +336,7 @@ public class NetWork
             Stream myStream = httpWebResponse1.GetResponseStream();
             StreamReader mySr = new StreamReader(myStream, Encoding.Default);
             sReturnResult = mySr.ReadToEnd();
+            mySr.Close();
         }
         catch (Exception)
         {
@@ -344,6 +357,7 @@ public class NetWork
         {
             HttpWebResponse response = request.GetResponse() as HttpWebResponse;
             string ul = response.Headers.Get("Location").ToString();
+            response.Close();
             return ul;
         }
         catch (Exception ex)
