@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -16,7 +17,7 @@ public class NetWorkTests : IDisposable
     readonly HttpListener listener = new HttpListener();
     readonly string site = "http://127.0.0.1:" + FreePort() + "/";
     readonly CookieContainer cc = new CookieContainer();
-    WebHeaderCollection headers;
+    NameValueCollection headers;
 
     public NetWorkTests()
     {
@@ -48,7 +49,7 @@ public class NetWorkTests : IDisposable
             try { c = listener.GetContext(); } catch (Exception) { return; }
             MemoryStream reply = new MemoryStream();
             c.Request.InputStream.CopyTo(reply);
-            headers = (WebHeaderCollection)c.Request.Headers;
+            headers = c.Request.Headers;
             switch (c.Request.Url.AbsolutePath)
             {
                 case "/page":
