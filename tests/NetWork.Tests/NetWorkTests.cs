@@ -119,6 +119,8 @@ public class NetWorkTests : IDisposable
         whc.Add("X-Test", "yes");
         Assert.Equal("a=4", NetWork.PostDataGetHtml(site + "echo", "a=4", cc, Encoding.UTF8, whc));
         Assert.Equal("yes", headers["X-Test"]);
+        Assert.Equal("application/x-www-form-urlencoded", headers["Content-Type"]);
+        Assert.Equal("Mozilla/5.0 (Windows; U; Windows NT 5.1; en-US; rv:1.9.0.4) Gecko/2008102920 Firefox/3.0.4", headers["User-Agent"]);
         Assert.Equal("a=5", NetWork.PostDataGetHtml(site + "echo", "a=5", cc, Encoding.UTF8, site + "form"));
         Assert.Equal(site + "form", headers["Referer"]);
     }

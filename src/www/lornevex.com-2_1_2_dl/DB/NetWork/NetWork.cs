@@ -67,8 +67,10 @@ public class NetWork
     public static Image GetImgFromWebRequest(WebRequest webRequest)
     {
         Stream resStream=GetStream(webRequest);
+        MemoryStream memStream = new MemoryStream();
+        resStream.CopyTo(memStream);
         Image img = null;
-        img = Image.FromStream(resStream);
+        img = Image.FromStream(memStream);
         resStream.Close();
         return img;
     }
@@ -222,12 +224,12 @@ public class NetWork
             HttpWebRequest httpwebrequest1 = WebRequest.Create(uri1) as HttpWebRequest;
             httpwebrequest1.CookieContainer = cc;
             httpwebrequest1.Method = "POST";
+            httpwebrequest1.Headers = whc;
             httpwebrequest1.KeepAlive = true;
             httpwebrequest1.ContentType = "application/x-www-form-urlencoded";
             httpwebrequest1.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 5.1; en-US; rv:1.9.0.4) Gecko/2008102920 Firefox/3.0.4";
             httpwebrequest1.ContentLength = byte1.Length;
             httpwebrequest1.AllowAutoRedirect = true;
-            httpwebrequest1.Headers = whc;
             Stream stream1 = httpwebrequest1.GetRequestStream();
             stream1.Write(byte1, 0, byte1.Length);
             stream1.Close();
