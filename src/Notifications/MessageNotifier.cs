@@ -14,7 +14,7 @@ namespace Notifications
 				shown = true;
 				try
 				{
-					MessageBox.Show(StringTable.s(7650));
+					MessageBox.Show(StringTable.GetString(7650));
 				}
 				catch
 				{
@@ -22,7 +22,7 @@ namespace Notifications
 					{
 						if (HttpContext.Current != null && HttpContext.Current.Response != null)
 						{
-							HttpContext.Current.Response.Write(StringTable.s(7816));
+							HttpContext.Current.Response.Write(StringTable.GetString(7816));
 						}
 					}
 					catch

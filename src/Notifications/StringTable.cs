@@ -2,7 +2,7 @@ namespace Notifications
 {
 	class StringTable
 	{
-		internal static string s(int id)
+		internal static string GetString(int id)
 		{
 			switch (id)
 			{

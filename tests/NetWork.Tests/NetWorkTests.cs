@@ -160,8 +160,8 @@ public class NetWorkTests : IDisposable
     {
         AppDomain domain = AppDomain.CreateDomain("notice", null, AppDomain.CurrentDomain.SetupInformation);
         domain.DoCallBack(ShowNoticeTwice);
-        Assert.Equal(StringTable.s(7816), domain.GetData("first"));
-        Assert.Equal(StringTable.s(7816), domain.GetData("written"));
+        Assert.Equal(StringTable.GetString(7816), domain.GetData("first"));
+        Assert.Equal(StringTable.GetString(7816), domain.GetData("written"));
         AppDomain.Unload(domain);
     }
 
