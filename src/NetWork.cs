@@ -23,8 +23,7 @@ public class NetWork
         httpWebRequest.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 5.1; en-US; rv:1.8.1.4) Gecko/20070515 Firefox/2.0.0.4";
 
 		httpWebRequest.CookieContainer = cc;
-        HttpWebRequest result = httpWebRequest;
-        return result;
+        return httpWebRequest;
 	}
 
     /// <summary>
@@ -35,10 +34,8 @@ public class NetWork
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Stream GetStream(WebRequest webRequest)
     {
-        Stream respStream;
         HttpWebResponse myResp= (HttpWebResponse)webRequest.GetResponse();
-        respStream = myResp.GetResponseStream();
-        return respStream;
+        return myResp.GetResponseStream();
     }
 
     //创建GET方式的HTTP请求(可带统一来源referer)
@@ -50,8 +47,7 @@ public class NetWork
         httpWebRequest.UserAgent = userAgent;
         httpWebRequest.AllowAutoRedirect = true;
         httpWebRequest.CookieContainer = cc;
-        HttpWebRequest result = httpWebRequest;
-        return result;
+        return httpWebRequest;
     }
 
 
@@ -69,8 +65,7 @@ public class NetWork
         Stream resStream=GetStream(webRequest);
         MemoryStream memStream = new MemoryStream();
         resStream.CopyTo(memStream);
-        Image img = null;
-        img = Image.FromStream(memStream);
+        Image img = Image.FromStream(memStream);
         resStream.Close();
         return img;
     }
